@@ -124,7 +124,7 @@ public class GameManager : MonoBehaviour
         }
         
         player.SetScore(_maxScore);
-        player.SetName("你");
+        player.SetName(PlayerPrefs.GetString("PlayerName", "你"));
         enemy.SetScore(_maxScore);
         // About one opponent name in five gets a number from 0 to 99 appended.
         enemy.SetName(AINamesGenerator.Utils.GetRandomName()+ (UnityEngine.Random.value>0.8f? UnityEngine.Random.Range(0,100).ToString():""));
