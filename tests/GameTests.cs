@@ -197,6 +197,8 @@ public class GameTests
         Scenes.Enemy.AddScore(200);
         EndLevel(true);
         Assert.That(Stars, Is.EqualTo(2));
+        // The turn switch still waiting when the level ended leaves the turn as it was.
+        Assert.That(Scenes.Game.Shooter.interactable);
         Load(1, 1);
         Scenes.Enemy.AddScore(400 + 400 / 7);
         EndLevel(true);
@@ -210,8 +212,6 @@ public class GameTests
         EndLevel(false);
         Assert.That(Scenes.Enemy.GetScore - Scenes.Player.GetScore, Is.EqualTo(400 + 400 / 7));
         Assert.That(Scenes.LosePanel.activeSelf && PlayerPrefs.GetInt("CurrentLevel") == 1);
-        // The turn switch still waiting when the level ended leaves the turn as it was.
-        Assert.That(Scenes.Game.Shooter.interactable, Is.False);
     }
 
     [Test]
