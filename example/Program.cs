@@ -25,19 +25,37 @@ while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
             Scenes.Loader.playerName.text = text;
             Scenes.Loader.OnButtonPressed();
             break;
-        case "start" when Scenes.Loader && Scenes.Loader.btn_start.activeSelf: Scenes.Loader.OnBtnStartGame(); break;
-        case "privacy" when Scenes.Loader: Scenes.Loader.ysAndMore.SendMessage("OpenPP"); break;
-        case "credits" when Scenes.Loader: Scenes.Loader.ysAndMore.SendMessage("OpenCrd"); break;
-        case "fire" when Scenes.Game: Input.Tap(new Vector3(Number(0), Number(1), 0)); break;
-        case "wait": seconds = Number(0); break;
-        case "sound" when Scenes.Settings: Scenes.Sound.isOn = !Scenes.Sound.isOn; break;
-        case "vibro" when Scenes.Settings: Scenes.Vibro.isOn = !Scenes.Vibro.isOn; break;
+        case "start" when Scenes.Loader && Scenes.Loader.btn_start.activeSelf:
+            Scenes.Loader.OnBtnStartGame();
+            break;
+        case "privacy" when Scenes.Loader:
+            Scenes.Loader.ysAndMore.SendMessage("OpenPP");
+            break;
+        case "credits" when Scenes.Loader:
+            Scenes.Loader.ysAndMore.SendMessage("OpenCrd");
+            break;
+        case "fire" when Scenes.Game:
+            Input.Tap(new Vector3(Number(0), Number(1), 0));
+            break;
+        case "wait":
+            seconds = Number(0);
+            break;
+        case "sound" when Scenes.Settings:
+            Scenes.Sound.isOn = !Scenes.Sound.isOn;
+            break;
+        case "vibro" when Scenes.Settings:
+            Scenes.Vibro.isOn = !Scenes.Vibro.isOn;
+            break;
         case "rename" when Scenes.Settings:
             Scenes.Rename.text = text;
             Scenes.Settings.ChangeName();
             break;
-        case "next" when Scenes.Game && Scenes.WinPanel.activeSelf: Scenes.Game.LoadNext(); break;
-        case "retry" when Scenes.Game && (Scenes.WinPanel.activeSelf || Scenes.LosePanel.activeSelf): Scenes.Game.ReloadScene(); break;
+        case "next" when Scenes.Game && Scenes.WinPanel.activeSelf:
+            Scenes.Game.LoadNext();
+            break;
+        case "retry" when Scenes.Game && (Scenes.WinPanel.activeSelf || Scenes.LosePanel.activeSelf):
+            Scenes.Game.ReloadScene();
+            break;
         default:
             Console.WriteLine("not here: " + line);
             continue;

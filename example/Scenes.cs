@@ -63,7 +63,6 @@ public static class Scenes
         var shots = new List<Bullet>();
         for (int i = 0; i < 4; i++)
         {
-            // The special shots have larger blasts.
             var shot = Add<Bullet>("Shot " + i, null);
             shot.gameObject.AddComponent<Rigidbody>();
             Set(shot.gameObject.AddComponent<BombTrigger>(), "radius", 1f + i * 0.2f);

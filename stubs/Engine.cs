@@ -132,10 +132,10 @@ public static class Engine
     private static readonly List<Routine> _routines = new List<Routine>();
     private static float _fixedTime;
 
-    public static void Run(float seconds, float step = 0.02f)
+    public static void Run(float seconds)
     {
-        for (float t = 0; t < seconds; t += step)
-            Frame(step);
+        for (float t = 0; t < seconds; t += 0.02f)
+            Frame(0.02f);
     }
 
     public static void Frame(float step)
