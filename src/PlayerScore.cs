@@ -110,12 +110,12 @@ public class PlayerScore : MonoBehaviour
             while (scoreAdd > 0)
             {
                 // Fills at speed × maxValue per second, so speed 10 with a maximum of 700 gives
-                // 7000 per second. scoreAdd can end below zero, and the overshoot is dropped.
-                var add = Time.deltaTime * speed * score.maxValue;
+                // 7000 per second.
+                var add = Mathf.Min(Time.deltaTime * speed * score.maxValue, scoreAdd);
                 score.value += add;
                 scoreAdd -= add;
                 scoreAddText.text = scoreAdd > 0 ? $"+{Mathf.Clamp((int)scoreAdd,0,(int)score.maxValue-(int)score.value)}" : "";
-                scoreText.text = $"{(int)score.value}/{(int)score.maxValue}";
+                scoreText.text = $"{Mathf.RoundToInt(score.value)}/{(int)score.maxValue}";
                 yield return null;
             }
             yield return new WaitForSeconds(0.5f);

@@ -146,6 +146,7 @@ public static class Engine
         Time.time += Time.deltaTime;
         Each("Start", c => !c.started);
         Each("Update", c => c.started);
+        DG.Tweening.ShortcutExtensions.Step(Time.deltaTime);
         _routines.RemoveAll(r => r.owner.destroyed);
         foreach (var r in _routines.ToArray())
         {
@@ -153,7 +154,6 @@ public static class Engine
                 Step(r);
         }
         Each("LateUpdate", c => c.started);
-        DG.Tweening.ShortcutExtensions.Step(Time.deltaTime);
         for (_fixedTime += Time.deltaTime; _fixedTime >= Time.fixedDeltaTime; _fixedTime -= Time.fixedDeltaTime)
             Each("FixedUpdate", c => c.started);
         Input.up = false;
@@ -258,6 +258,8 @@ public struct Color
 public static class Mathf
 {
     public static int Clamp(int value, int min, int max) => Math.Max(min, Math.Min(max, value));
+    public static float Min(float a, float b) => Math.Min(a, b);
+    public static int RoundToInt(float f) => (int)Math.Round(f);
 }
 
 public static class Random

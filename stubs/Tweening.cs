@@ -61,7 +61,8 @@ public static class ShortcutExtensions
         {
             if (_tweens.Contains(t))
             {
-                t.elapsed += deltaTime;
+                // Against float drift.
+                t.elapsed = MathF.Round(t.elapsed + deltaTime, 4);
                 t.apply(Math.Min(1, t.elapsed / t.duration));
             }
             if (_tweens.Contains(t) && t.elapsed >= t.duration)

@@ -97,7 +97,7 @@ public class GameTests
         Assert.That(Scenes.Enemy.GetName(), Is.Not.Empty);
         Assert.That(Shown("Message"), Is.EqualTo("第 3 关"));
         Engine.Run(1f);
-        Assert.That(Shown("Message"), Is.EqualTo(Scenes.Game.activePlayer.GetName() + " 的回合"));
+        Assert.That(Find("Message").color.a > 0 && Shown("Message") == Scenes.Game.activePlayer.GetName() + " 的回合");
         Assert.That(Scenes.Loading.activeSelf, Is.False);
     }
 
@@ -123,7 +123,7 @@ public class GameTests
     public void TheLastPartDownWinsTheLevel()
     {
         Load(1);
-        // Between the four parts of level 1's building, one plain shot takes them all.
+        // One plain shot between level 1's four parts takes them all.
         Input.Tap(new Vector3(0, 1, 0));
         Engine.Run(3f);
         Assert.That(Scenes.Player.GetScore, Is.EqualTo(400 + 400 / 7));
@@ -197,7 +197,7 @@ public class GameTests
         Scenes.Enemy.AddScore(200);
         EndLevel(true);
         Assert.That(Stars, Is.EqualTo(2));
-        // The turn switch still waiting when the level ended leaves the turn as it was.
+        // The turn switch pending at the level's end is dropped.
         Assert.That(Scenes.Game.Shooter.interactable);
         Load(1, 1);
         Scenes.Enemy.AddScore(400 + 400 / 7);
@@ -221,8 +221,9 @@ public class GameTests
         var part = Building.transform.GetChild(0).position;
         Building.Explode(part, 0.1f);
         Building.Explode(part, 0.1f);
-        Assert.That(Scenes.Player.GetScore, Is.EqualTo(100));
+        Engine.Run(2f);
+        Assert.That(Shown("Player score"), Is.EqualTo("100/400"));
         Scenes.Player.AddScore(400);
-        Assert.That(Shown("Player popup"), Is.EqualTo("+400"));
+        Assert.That(Shown("Player popup"), Is.EqualTo("+300"));
     }
 }
