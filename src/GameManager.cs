@@ -76,7 +76,7 @@ public class GameManager : MonoBehaviour
     /// <summary>
     /// Stars needed to unlock: 1 on level 1, 7 on levels 2 to 9, and 10 from level 10 on.
     /// </summary>
-    public int GetNubStarsToUnlock()
+    public int GetNumStarsToUnlock()
     {
         if(CurrentLevel==1)
             return 1;
@@ -173,7 +173,7 @@ public class GameManager : MonoBehaviour
         }
         else
         {
-            var id = GetNextLeveId();
+            var id = GetNextLevelId();
             var building = buildingSpawn.GetChild(id).GetComponent<Building>();
             building.SetEnvMaterial(CurrentEnv.GetEnvMaterials());
             building.gameObject.SetActive(true);
@@ -187,14 +187,14 @@ public class GameManager : MonoBehaviour
     /// Each pass over all buildings uses every building once, in an order shuffled again for each
     /// completed pass.
     /// </summary>
-    private int GetNextLeveId()
+    private int GetNextLevelId()
     {
-        var leveIds = new List<int>();
+        var levelIds = new List<int>();
 
         
         for (int i = 0; i < buildingSpawn.childCount; i++)
         {
-            leveIds.Add(i);
+            levelIds.Add(i);
         }
 
         // Completed passes. With 5 buildings, level 7 gives 6 / 5 = 1 shuffle.
@@ -202,7 +202,7 @@ public class GameManager : MonoBehaviour
         Extentions.ResetRandom();
         for (int i = 0; i < shuffleCount; i++)
         {
-            leveIds.Shuffle();
+            levelIds.Shuffle();
         }
 
         // This is the 1-based position in the pass, minus one. The last level of a pass gives -1,
@@ -210,7 +210,7 @@ public class GameManager : MonoBehaviour
         int levelId = (CurrentLevel % buildingSpawn.childCount - 1 < 0?
             buildingSpawn.childCount - 1 : CurrentLevel % buildingSpawn.childCount - 1);
 
-        return leveIds[levelId];
+        return levelIds[levelId];
     }
 
     public Dictionary<Bullet, int> GetRewards()
@@ -227,7 +227,7 @@ public class GameManager : MonoBehaviour
         return rewards;
     }
 
-    public Bullet GertRandomBullet()
+    public Bullet GetRandomBullet()
     {
         // The value runs from 0 to 100 inclusive: 0 to 55 gives bullet 1, 56 to 84 gives bullet 2,
         // and 85 to 100 gives bullet 3.
@@ -277,9 +277,9 @@ public class GameManager : MonoBehaviour
         {
             yield return new WaitForSeconds(0.5f);
             finished = true;
-            foreach (var bulding in buildings)
+            foreach (var building in buildings)
             {
-                if (!bulding.IsDestroyed)
+                if (!building.IsDestroyed)
                 {
                     finished = false;
                     break;

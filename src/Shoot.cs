@@ -39,7 +39,7 @@ public class Shoot : MonoBehaviour
         if (!interactable)
         {
             var aim = target.position + new Vector3(Random.Range(-spread, spread), Random.Range(-spread, spread), 0);
-            Fire(GameManager.Instance.GertRandomBullet(), aim);
+            Fire(GameManager.Instance.GetRandomBullet(), aim);
         }
         else if (Input.GetMouseButtonUp(0))
         {

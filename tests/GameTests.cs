@@ -168,8 +168,8 @@ public class GameTests
         var shots = GameDB.Instance.bullets;
         // Level 1's rewards are fixed.
         Assert.That(Scenes.Game.GetRewards(), Is.EqualTo(new Dictionary<Bullet, int> { { shots[1], 4 }, { shots[2], 2 }, { shots[3], 1 } }));
-        Assert.That(shots.IndexOf(Scenes.Game.GertRandomBullet()), Is.InRange(1, 3));
-        Assert.That(Scenes.Game.GetNubStarsToUnlock(), Is.EqualTo(1));
+        Assert.That(shots.IndexOf(Scenes.Game.GetRandomBullet()), Is.InRange(1, 3));
+        Assert.That(Scenes.Game.GetNumStarsToUnlock(), Is.EqualTo(1));
         Scenes.Game.HideWin();
         Assert.That(Find("Message"), Is.Null);
         Scenes.Game.ShowWin();
